@@ -117,6 +117,7 @@ namespace HutongGames.PlayMaker.Actions
 				// holds fewer than loopNum entries.
 				looparray = new string[loopNum];
 				Array.Copy(playerPreferencesERobject.GetComponent<PlayerPref_Encryption_Component>().LoopKey, looparray, loopNum);
+				playerPreferencesERobject.GetComponent<PlayerPref_Encryption_Component>().PM_manager_action();
 
 				// Values 1 to 7 come from the manager. Case 1 only logs and leaves storeResult
 				// unchanged, and any other value encrypts nothing.
@@ -159,6 +160,7 @@ namespace HutongGames.PlayMaker.Actions
 				// end.
 				PlayerPref_Encryption_Component.saltKeyStat = salt.Value;
 				PlayerPref_Encryption_Component.vectorKeyStat = vector.Value;
+				PlayerPref_Encryption_Component.hashLevelselect = "SHA256";
 				
 				encrypted = null; // Reset the string for GC/Mono
 			
