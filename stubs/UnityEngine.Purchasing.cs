@@ -152,9 +152,9 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		// The store's catalogue: a price for each product id, in one currency. The host part fills it.
+		// The store's catalogue: a price in dollars for each product id. The host part fills it.
 		public static readonly Dictionary<string, decimal> catalogue = new Dictionary<string, decimal>();
-		public static string currency = "USD";
+		private const string currency = "USD";
 
 		// Set by a test alone: the store then delivers each purchase with a receipt.
 		internal static bool paid;
