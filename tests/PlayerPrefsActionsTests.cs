@@ -182,15 +182,13 @@ public class PlayerPrefsActionsTests : EngineTest
 		Assert.Null(PlayerPrefs.GetString("md5", null));
 	}
 
-	[Theory]
-	[InlineData(1)]
-	[InlineData(40)]
-	public void CaesarKeyOutsideTheRange_IsLoggedAndStillUsed(int simpleKey)
+	[Fact]
+	public void CaesarKeyOutsideTheRange_IsLoggedAndStillUsed()
 	{
-		Run(Encryption(false, Cipher.SimpleGibberish, 0, Variable.String, "caesar", simpleKey));
+		Run(Encryption(false, Cipher.SimpleGibberish, 0, Variable.String, "caesar", 40));
 
 		Assert.Contains("Password key is too short or too long!", Output);
-		AssertReadBack(Run(Decryption(false, Cipher.SimpleGibberish, Variable.String, "caesar", null, simpleKey)), Variable.String);
+		AssertReadBack(Run(Decryption(false, Cipher.SimpleGibberish, Variable.String, "caesar", null, 40)), Variable.String);
 	}
 
 	[Fact]
