@@ -316,8 +316,9 @@ namespace UnityEngine
 
 	/// <summary>
 	/// Not part of Unity's API: the host part runs the engine's loop with it. Each frame adds its
-	/// length times the time scale to the level time, answers what the services left for the next
-	/// frame, runs Start once for new scripts and then Update on every active one.
+	/// length times the time scale to the game time and to the level time, answers what the
+	/// services left for the next frame, runs Start once for new scripts and then Update on every
+	/// active one.
 	/// </summary>
 	public static class EngineLoop
 	{
@@ -325,6 +326,7 @@ namespace UnityEngine
 
 		public static void RunFrame(float deltaTime = 0.02f)
 		{
+			Time.time += deltaTime * Time.timeScale;
 			Time.timeSinceLevelLoad += deltaTime * Time.timeScale;
 
 			List<Action> due = nextFrame;
@@ -399,6 +401,8 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float timeScale { get; set; } = 1f;
+
+		public static float time { get; internal set; }
 
 		public static float timeSinceLevelLoad { get; internal set; }
 	}

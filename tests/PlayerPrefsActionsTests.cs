@@ -147,15 +147,18 @@ public class PlayerPrefsActionsTests : EngineTest
 		}
 	}
 
+	// The second run of each is every frame: it encrypts again on the next frame, and clears its
+	// keys after each run.
 	[Fact]
 	public void BuildEncryptedString_StoredResultIsReadBack_WithManagerAndOwnSettings()
 	{
 		AddManager(2);
-		foreach (bool pmManager in new bool[] { true, true, false, false })
+		foreach ((bool pmManager, bool everyFrame) in new (bool, bool)[] { (true, false), (true, true), (false, false), (false, true) })
 		{
 			BuildEncryptedString build = new BuildEncryptedString();
 			build.Reset();
 			build.pmManager = pmManager;
+			build.everyFrame = everyFrame;
 			build.encryptionOption = Cipher.AES;
 			build.StrengthProfile = PM_EncryptionBaseAction.strengthProfile.bits256;
 			build.password = new FsmString { Value = "own password" };
@@ -164,7 +167,18 @@ public class PlayerPrefsActionsTests : EngineTest
 			build.stringTxt = new FsmString { Value = "plain text" };
 			build.storeResult = new FsmString();
 			build.StoreProfile = new FsmInt();
-			Run(build);
+			if (everyFrame)
+			{
+				build.OnEnter();
+				Assert.Null(PlayerPref_Encryption_Component.saltKeyStat);
+				build.storeResult.Value = null;
+				build.OnUpdate();
+				Assert.False(build.Finished);
+			}
+			else
+			{
+				Run(build);
+			}
 
 			Assert.NotEqual("plain text", build.storeResult.Value);
 			PlayerPrefs.SetString("built", build.storeResult.Value);
@@ -195,7 +209,7 @@ public class PlayerPrefsActionsTests : EngineTest
 	public void MoreValuesThanKeys_IsLogged()
 	{
 		PlayerPrefsEncryption encryption = Encryption(false, Cipher.AES, 0, Variable.Int, "counts");
-		encryption.values = new FsmString[] { new FsmString(), new FsmString() };
+		encryption.valuesInt = new FsmInt[] { new FsmInt(), new FsmInt() };
 		Run(encryption);
 
 		Assert.Contains("You have less keys than values. Not good!", Output);

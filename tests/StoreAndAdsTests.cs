@@ -207,6 +207,11 @@ public class StoreAndAdsTests : EngineTest
 		Assert.Contains("AppsFlyer: event video Type=Complete", Output);
 		Assert.False(adManager.IsUnityRewardAdReady(AdManager.PerDie));
 
+		// A new level restarts the level clock, not the cooldown.
+		Time.timeSinceLevelLoad = 0f;
+		EngineLoop.RunFrame(120f);
+		Assert.True(adManager.IsUnityRewardAdReady(AdManager.PerDie));
+
 		DataManager.currentStatus.isAdRemoved = true;
 		Assert.False(adManager.IsUnityRewardAdReady(AdManager.PerSuccessStage));
 	}
@@ -230,11 +235,24 @@ public class StoreAndAdsTests : EngineTest
 		Assert.Contains("Analytics: transaction " + productId + " " + price + " USD", Output);
 	}
 
+	// Another script of the scene that reads the instance in its Awake.
+	private class ReadsTheStoreOnAwake : MonoBehaviour
+	{
+		private void Awake()
+		{
+			Assert.NotNull(Singleton<InAppManager>.Instance);
+		}
+	}
+
 	[Fact]
 	public void Singleton_FindsOrMakesTheInstance_AndASecondOneDestroysItsObject()
 	{
+		// Its Instance is read before its own Awake runs.
 		GameObject first = new GameObject("First");
+		first.SetActive(false);
+		first.AddComponent<ReadsTheStoreOnAwake>();
 		InAppManager placed = first.AddComponent<InAppManager>();
+		first.SetActive(true);
 		Assert.Same(placed, Singleton<InAppManager>.Instance);
 
 		GameObject second = new GameObject("Second");

@@ -61,7 +61,11 @@ namespace Chronos
 		{
 			// The suspension spring has to be read as a copy and assigned back as a whole.
 			// Changing a field on the returned struct would not reach the collider.
+			// The stored spring and damper are scaled by the absolute time scale.
 			UnityEngine.JointSpring suspensionSpring = component.suspensionSpring;
+			suspensionSpring.spring = spring * UnityEngine.Mathf.Abs (timeScale);
+			suspensionSpring.damper = damper * UnityEngine.Mathf.Abs (timeScale);
+			suspensionSpring.targetPosition = targetPosition;
 			component.suspensionSpring = suspensionSpring;
 		}
 	}

@@ -44,9 +44,9 @@ namespace LeftRight
 				Advertisement.Initialize(AndroidGameID);
 			}
 			
-			// The cooldown clock starts at initialisation. Time.timeSinceLevelLoad resets on every
-			// level load, so the cooldown is measured within the current level.
-			lastAdViewTime = Time.timeSinceLevelLoad;
+			// The cooldown clock starts at initialisation. The manager outlives level loads, so the
+			// cooldown is measured in game time, which a level load does not reset.
+			lastAdViewTime = Time.time;
 		}
 
 
@@ -65,7 +65,7 @@ namespace LeftRight
 			else
 			{
 				// Only keys other than PerSuccessStage have a 120-second gap between ads.
-				if(lastAdViewTime + 120f <= Time.timeSinceLevelLoad)
+				if(lastAdViewTime + 120f <= Time.time)
 				{
 					return Advertisement.IsReady(adkey);
 				}
@@ -95,12 +95,16 @@ namespace LeftRight
 					resultCallback = result =>
 					{
 						Time.timeScale = 1.0f;
-						lastAdViewTime = Time.timeSinceLevelLoad;
+						lastAdViewTime = Time.time;
 						resultHandler(result);
 						
-						Dictionary<string, string> dictRequired = new Dictionary<string, string>();
-						dictRequired.Add("Type", "Complete");
-						AppsFlyer.trackRichEvent(adkey, dictRequired );
+						// Only a finished ad is tracked as complete.
+						if(result == ShowResult.Finished)
+						{
+							Dictionary<string, string> dictRequired = new Dictionary<string, string>();
+							dictRequired.Add("Type", "Complete");
+							AppsFlyer.trackRichEvent(adkey, dictRequired );
+						}
 						
 					}
 				};

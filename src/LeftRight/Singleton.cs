@@ -41,8 +41,8 @@ namespace LeftRight
 		protected virtual void Awake()
 		{
 			// A second instance destroys its whole GameObject, including every other component on
-			// it.
-			if (_instance != null)
+			// it. Instance may already have found this one, read before its Awake.
+			if (_instance != null && _instance != this)
 			{
 				Destroy(this.gameObject);
 				Debug.Log("Aleady Exist Singleton Component! => " + this.gameObject.name + " ( " + this.GetType().Name + " ) ");

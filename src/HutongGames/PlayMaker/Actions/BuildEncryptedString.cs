@@ -84,6 +84,12 @@ namespace HutongGames.PlayMaker.Actions
 			if(playerPreferencesERobject == null)
 			{
 				Debug.LogError("PlaymakerPlayerPrefsManager is missing from the scene!");
+				// The manager's settings can't be read, so the action finishes without encrypting.
+				if(pmManager)
+				{
+					Finish();
+					return;
+				}
 			}
 			
 			// These outputs copy the action's own password, salt and vector fields even when
@@ -107,8 +113,6 @@ namespace HutongGames.PlayMaker.Actions
 
 			if(pmManager)
 			{ 
-				// The earlier null check only logs, so with pmManager set and no manager object in
-				// the scene this line throws.
 				encryptionSelectSwitch = playerPreferencesERobject.GetComponent<PlayerPref_Encryption_Component>().encryptionSelect;
 				fsmpassword = playerPreferencesERobject.GetComponent<PlayerPref_Encryption_Component>().primaryKey;
 				loopNum = playerPreferencesERobject.GetComponent<PlayerPref_Encryption_Component>().encryptionLoopSelect;
@@ -244,26 +248,26 @@ namespace HutongGames.PlayMaker.Actions
 
 
 
-			// Without everyFrame the action clears its keys and finishes at once. Loop keys are
-			// overwritten with "clear" before the array is dropped.
+			// The action clears its keys after each run, and without everyFrame it finishes at once.
+			// Loop keys are overwritten with "clear" before the array is dropped.
+			encrypted = null;
+
+			for (int i = 0; i < loopNum; i++)
+			{
+				looparray[i] = "clear";
+			}
+
+			looparray = null;
+			encrypted = string.Empty;
+			fsmpassword = string.Empty;
+			encrypted = null; // Reset the string for GC/Mono
+			fsmpassword = null; // Reset the string for GC/Mono
+			PlayerPref_Encryption_Component.saltKeyStat = string.Empty;
+			PlayerPref_Encryption_Component.vectorKeyStat = string.Empty;
+			PlayerPref_Encryption_Component.saltKeyStat = null;
+			PlayerPref_Encryption_Component.vectorKeyStat = null;
 			if(!everyFrame)
 			{
-				encrypted = null;
-
-				for (int i = 0; i < loopNum; i++)
-				{
-					looparray[i] = "clear";
-				}
-
-				looparray = null;
-				encrypted = string.Empty;
-				fsmpassword = string.Empty;
-				encrypted = null; // Reset the string for GC/Mono
-				fsmpassword = null; // Reset the string for GC/Mono
-				PlayerPref_Encryption_Component.saltKeyStat = string.Empty;
-				PlayerPref_Encryption_Component.vectorKeyStat = string.Empty;
-				PlayerPref_Encryption_Component.saltKeyStat = null;
-				PlayerPref_Encryption_Component.vectorKeyStat = null;
 				Finish();
 			}//End if(!everyFrame) 
 		}//End	
@@ -290,6 +294,11 @@ namespace HutongGames.PlayMaker.Actions
 					PlayerPref_Encryption_Component.vectorKeyStat = null;
 
 					Finish();
+				}
+				else
+				{
+					// With everyFrame the string is encrypted again each frame.
+					OnEnter();
 				}
 		}
 

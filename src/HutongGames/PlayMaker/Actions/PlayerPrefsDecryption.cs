@@ -109,6 +109,12 @@ namespace HutongGames.PlayMaker.Actions
             // Make it easier to find the Manager with debug report!
             if (PMObject == null)
             { Debug.LogError("PlaymakerPlayerPrefsManager is missing from the scene!"); }
+            // Without it, the manager's settings can't be read: the action finishes at once.
+            if (pmManager && PMObject == null)
+            {
+                Finish();
+                return;
+            }
 
             if (pmManager)
             {
@@ -267,13 +273,13 @@ namespace HutongGames.PlayMaker.Actions
                     { Debug.LogError("You have less keys than values. Not good!"); }
                     break;
                 case variableOptions.Int:
-                    for (int i = 0; i < values.Length; i++)
+                    for (int i = 0; i < valuesInt.Length; i++)
                     { c++; }
                     if (c > a)
                     { Debug.LogError("You have less keys than values. Not good!"); }
                     break;
                 case variableOptions.Float:
-                    for (int i = 0; i < values.Length; i++)
+                    for (int i = 0; i < valuesFloat.Length; i++)
                     { d++; }
                     if (d > a)
                     { Debug.LogError("You have less keys than values. Not good!"); }
@@ -307,6 +313,11 @@ namespace HutongGames.PlayMaker.Actions
                 tempString.Value = string.Empty;
                 decrypted = string.Empty;
                 Finish();
+            }
+            else
+            {
+                // Every frame: decrypt again.
+                OnEnter();
             }
         }
         // -----------------------------------------------------------------

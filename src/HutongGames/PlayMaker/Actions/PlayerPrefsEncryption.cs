@@ -186,13 +186,17 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 
-			// Every later use of I (GetComponent in the manager branch) assumes the object exists;
-			// only a log is written here, so with pmManager set and no manager the component
-			// lookups still run on a null reference.
+			// Without the manager, the manager branch can't read its settings, so the action
+			// finishes without encrypting; with its own settings it only logs.
 			GameObject I = GameObject.Find("PlaymakerPlayerPrefsManager");		
 			if (I == null)
 			{
 				Debug.LogError("PlaymakerPlayerPrefsManager is missing from the scene!");
+				if (pmManager == true)
+				{
+					Finish();
+					return;
+				}
 			}	
 
 			// These static fields are shared by every instance of this action, so they are blanked
@@ -398,8 +402,9 @@ namespace HutongGames.PlayMaker.Actions
 				}
 			}
 
-			// a ends up equal to keys.Length; b, c and d likewise equal values.Length, so each
-			// case compares the two array lengths, e.g. 3 keys and 4 values logs the error.
+			// a ends up equal to keys.Length; b, c and d likewise equal the length of values,
+			// valuesInt or valuesFloat, so each case compares two array lengths, e.g. 3 keys and 4
+			// values logs the error.
 			for (int i = 0; i < keys.Length; i++)
 			{
 				a++;
@@ -424,9 +429,7 @@ namespace HutongGames.PlayMaker.Actions
 				
 				case variableOptions.Int:
 				
-				// All three cases count values, not valuesInt or valuesFloat, so Int and Float
-				// data is checked against the values array's length.
-				for (int i = 0; i < values.Length; i++)
+				for (int i = 0; i < valuesInt.Length; i++)
 				{
 					c++;
 				}
@@ -439,7 +442,7 @@ namespace HutongGames.PlayMaker.Actions
 				
 				case variableOptions.Float:
 				
-				for (int i = 0; i < values.Length; i++)
+				for (int i = 0; i < valuesFloat.Length; i++)
 				{
 					d++;
 				}
@@ -459,33 +462,32 @@ namespace HutongGames.PlayMaker.Actions
 			c = 0;
 			d = 0;
 
-			// With everyFrame off, key material is cleared from the static and instance fields
-			// before finishing. With everyFrame on nothing is cleared, and OnUpdate does not
-			// encrypt again.
+			// Key material is cleared from the static and instance fields after each run; with
+			// everyFrame off the action then finishes, with it on OnUpdate encrypts again.
+			encrypted = null;
+			for (int i = 0; i < loopNum; i++)
+			{
+				// Entries are overwritten before the array is dropped, so the copied loop keys
+				// do not stay readable through the array.
+				looparray[i] = "clear";
+			}
+			looparray = null;
+			encrypted = string.Empty;
+			fsmpassword = string.Empty;
+			fsmTemppassword = string.Empty;
+
+			encrypted = null;
+			fsmpassword = null;
+			fsmTemppassword = null;
+
+			PlayerPref_Encryption_Component.saltKeyStat = string.Empty;
+			PlayerPref_Encryption_Component.vectorKeyStat = string.Empty;
+
+			PlayerPref_Encryption_Component.saltKeyStat = null;
+			PlayerPref_Encryption_Component.vectorKeyStat = null;
+
 			if (everyFrame == false)
 			{
-				encrypted = null;
-				for (int i = 0; i < loopNum; i++)
-				{
-					// Entries are overwritten before the array is dropped, so the copied loop keys
-					// do not stay readable through the array.
-					looparray[i] = "clear";
-				}
-				looparray = null;
-				encrypted = string.Empty;
-				fsmpassword = string.Empty;
-				fsmTemppassword = string.Empty;
-
-				encrypted = null;
-				fsmpassword = null;
-				fsmTemppassword = null;
-
-				PlayerPref_Encryption_Component.saltKeyStat = string.Empty;
-				PlayerPref_Encryption_Component.vectorKeyStat = string.Empty;
-
-				PlayerPref_Encryption_Component.saltKeyStat = null;
-				PlayerPref_Encryption_Component.vectorKeyStat = null;
-
 				Finish();
 			}
 
@@ -520,6 +522,10 @@ namespace HutongGames.PlayMaker.Actions
 				encrypted = string.Empty;
 
 				Finish();
+			}
+			else
+			{
+				OnEnter();
 			}
 
 		}
@@ -616,8 +622,8 @@ namespace HutongGames.PlayMaker.Actions
 
 				
 					// The ciphertext is written to values[j] first; PlayerPrefs then stores it
-					// under keys[j], or an empty string if values[j] is None.
-					PlayerPrefs.SetString(keys[j].Value, values[j].IsNone ? string.Empty : values[j].Value);
+					// under keys[j], also when values[j] is None.
+					PlayerPrefs.SetString(keys[j].Value, encrypted);
 				}
 				else
 				{
@@ -648,7 +654,7 @@ namespace HutongGames.PlayMaker.Actions
 					values[j].Value = encrypted;
 					
 					
-					PlayerPrefs.SetString(keys[j].Value, values[j].IsNone ? string.Empty : values[j].Value);
+					PlayerPrefs.SetString(keys[j].Value, encrypted);
 
 				}
 
@@ -702,7 +708,7 @@ namespace HutongGames.PlayMaker.Actions
 				values[j].Value = sEncrypted;
 				
 			
-				PlayerPrefs.SetString(keys[j].Value, values[j].IsNone ? string.Empty : values[j].Value);
+				PlayerPrefs.SetString(keys[j].Value, sEncrypted);
 			}
 
 		}
@@ -749,7 +755,7 @@ namespace HutongGames.PlayMaker.Actions
 				values[j].Value = sEncrypted;
 
 				
-				PlayerPrefs.SetString(keys[j].Value, values[j].IsNone ? string.Empty : values[j].Value);
+				PlayerPrefs.SetString(keys[j].Value, sEncrypted);
 			}
 			
 		}
